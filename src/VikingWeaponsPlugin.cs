@@ -45,7 +45,7 @@ namespace VikingWeapons
         private void OnDestroy()
         {
             // UnpatchSelf removes only the patches made under ModGUID.
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(ModGUID);
         }
     }
 }
