@@ -20,20 +20,16 @@ namespace BepInEx
         {
             this.GUID = GUID;
             this.Name = Name;
-            this.Version = new Version(Version);
         }
 
         public string GUID { get; }
         public string Name { get; }
-        public Version Version { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
-        public BepInDependency(string DependencyGUID) => this.DependencyGUID = DependencyGUID;
-
-        public string DependencyGUID { get; }
+        public BepInDependency(string DependencyGUID) { }
     }
 
     public static class Paths
@@ -48,7 +44,7 @@ namespace BepInEx
         {
             var info = GetType().GetCustomAttribute<BepInPlugin>();
             Logger = new ManualLogSource(info.Name);
-            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, info.GUID + ".cfg"), false);
+            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, info.GUID + ".cfg"));
         }
 
         public ConfigFile Config { get; }
@@ -94,12 +90,10 @@ namespace BepInEx.Configuration
         public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
         {
             Description = description;
-            AcceptableValues = acceptableValues;
             Tags = tags ?? new object[0];
         }
 
         public string Description { get; }
-        public AcceptableValueBase AcceptableValues { get; }
         public object[] Tags { get; }
     }
 
@@ -137,20 +131,13 @@ namespace BepInEx.Configuration
             {
                 if (EqualityComparer<T>.Default.Equals(m_value, value)) return;
                 m_value = value;
-                ConfigFile.OnSettingChanged(this);
+                ConfigFile.OnSettingChanged();
             }
         }
 
         public override object BoxedValue => m_value;
 
         internal override void SetSerializedValue(string text) => m_value = (T)TomlTypeConverter.ConvertToValue(text, typeof(T));
-    }
-
-    public sealed class SettingChangedEventArgs : EventArgs
-    {
-        public SettingChangedEventArgs(ConfigEntryBase changedSetting) => ChangedSetting = changedSetting;
-
-        public ConfigEntryBase ChangedSetting { get; }
     }
 
     public static class TomlTypeConverter
@@ -177,22 +164,20 @@ namespace BepInEx.Configuration
     {
         private readonly Dictionary<ConfigDefinition, ConfigEntryBase> m_entries = new Dictionary<ConfigDefinition, ConfigEntryBase>();
 
-        public ConfigFile(string configPath, bool saveOnInit)
+        public ConfigFile(string configPath)
         {
             ConfigFilePath = configPath;
             if (File.Exists(configPath)) Reload();
-            else if (saveOnInit) Save();
         }
 
         public string ConfigFilePath { get; }
-        public bool SaveOnConfigSet { get; set; } = true;
 
         /// <summary>Values read from the file that no entry is bound to (yet).</summary>
         protected Dictionary<ConfigDefinition, string> OrphanedEntries { get; } = new Dictionary<ConfigDefinition, string>();
 
         public ICollection<ConfigDefinition> Keys => m_entries.Keys;
 
-        public event EventHandler<SettingChangedEventArgs> SettingChanged;
+        public event EventHandler SettingChanged;
 
         /// <summary>
         /// The file's value wins over the default; bad text keeps the default. A setting the file
@@ -211,7 +196,7 @@ namespace BepInEx.Configuration
                 try { entry.SetSerializedValue(text); }
                 catch (Exception) { }
             }
-            else if (SaveOnConfigSet)
+            else
             {
                 Save();
             }
@@ -226,7 +211,7 @@ namespace BepInEx.Configuration
 
         public bool Remove(ConfigDefinition key) => m_entries.Remove(key);
 
-        public void Reload()
+        private void Reload()
         {
             string section = "";
             foreach (var raw in File.ReadAllLines(ConfigFilePath))
@@ -242,8 +227,7 @@ namespace BepInEx.Configuration
                 if (split < 0) continue;
                 var definition = new ConfigDefinition(section, line.Substring(0, split).Trim());
                 var value = line.Substring(split + 1).Trim();
-                if (m_entries.TryGetValue(definition, out var entry)) entry.SetSerializedValue(value);
-                else OrphanedEntries[definition] = value;
+                OrphanedEntries[definition] = value;
             }
         }
 
@@ -268,10 +252,10 @@ namespace BepInEx.Configuration
             $"# Default value: {TomlTypeConverter.ConvertToString(entry.DefaultValue, entry.SettingType)}\n" +
             $"{entry.Definition.Key} = {TomlTypeConverter.ConvertToString(entry.BoxedValue, entry.SettingType)}\n";
 
-        internal void OnSettingChanged(ConfigEntryBase entry)
+        internal void OnSettingChanged()
         {
-            SettingChanged?.Invoke(this, new SettingChangedEventArgs(entry));
-            if (SaveOnConfigSet) Save();
+            SettingChanged?.Invoke(this, EventArgs.Empty);
+            Save();
         }
     }
 }

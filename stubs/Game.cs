@@ -53,7 +53,7 @@ public class ItemDrop : MonoBehaviour
 
 public class Attack
 {
-    public enum AttackType { Horizontal, Vertical }
+    public enum AttackType { Horizontal }
 
     public string m_attackAnimation = "";
     public AttackType m_attackType;
