@@ -97,6 +97,7 @@ public class CombatTests
         Parry(defender, attacker);
         Assert.True(attacker.IsStaggering());
 
+        // A tower shield cannot parry: a hit inside the timed window is a plain block.
         var towerAttacker = Player();
         var tower = Player(Shield(blockPower: 40f, timedBlockBonus: 1f));
         int blocks = 0;
