@@ -63,7 +63,7 @@ namespace UnityEngine
         }
 
         public Transform transform { get; }
-        public bool activeSelf { get; private set; } = true;
+        private bool m_active = true;
 
         public T AddComponent<T>() where T : Component
         {
@@ -71,7 +71,7 @@ namespace UnityEngine
             component.gameObject = this;
             component.name = name;
             m_components.Add(component);
-            if (activeSelf) component.Call("Awake");
+            if (m_active) component.Call("Awake");
             else m_awaiting.Add(component);
             return component;
         }
@@ -80,7 +80,7 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
-            activeSelf = value;
+            m_active = value;
             if (!value) return;
             var awaiting = m_awaiting.ToArray();
             m_awaiting.Clear();
