@@ -3,9 +3,9 @@ using HarmonyLib;
 using UnityEngine;
 using static Skills;
 using VikingLib.Combat.Attacks;
-using VikingWeapons.Configuration;
+using VikingWeapons.Legacy.Configuration;
 
-namespace VikingWeapons.Patches
+namespace VikingWeapons.Legacy.Patches
 {
     [HarmonyPatch]
     public static class SpearModelPatch
@@ -81,6 +81,18 @@ namespace VikingWeapons.Patches
                 // Runs as a prefix so the native model is shown before the throw animation starts.
                 SetSpearFlipped(character, false);
             }
+        }
+
+        // A throw that fails to start gets no Stop, so its grip is turned back here.
+        [HarmonyPatch(typeof(Attack), nameof(Attack.Start))]
+        [HarmonyPostfix]
+        public static void PostfixAttackStart(Attack __instance, Humanoid character, bool __result)
+        {
+            if (!ModConfig.ModEnabled.Value || !ModConfig.SpearModelFlipEnabled.Value || __result)
+                return;
+
+            if (__instance?.m_attackAnimation == "spear_throw" && character != null)
+                SetSpearFlipped(character, true);
         }
 
         [HarmonyPatch(typeof(Attack), nameof(Attack.Stop))]

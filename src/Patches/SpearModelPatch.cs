@@ -116,6 +116,15 @@ namespace VikingWeapons.Patches
             }
         }
 
+        // A throw that fails to start gets no Stop, so its grip is turned back here.
+        [HarmonyPatch(typeof(Attack), nameof(Attack.Start))]
+        [HarmonyPostfix]
+        public static void PostfixAttackStart(Attack __instance, Humanoid character, bool __result)
+        {
+            if (!ModConfig.ModEnabled.Value || !ModConfig.SpearModelFlipEnabled.Value || __result) return;
+            if (__instance?.m_attackAnimation == "spear_throw") SetSpearFlipped(character, true);
+        }
+
         [HarmonyPatch(typeof(Attack), nameof(Attack.Stop))]
         [HarmonyPostfix]
         public static void PostfixAttackStop(Attack __instance)
