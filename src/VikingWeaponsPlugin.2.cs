@@ -1,8 +1,8 @@
 using BepInEx;
 using HarmonyLib;
-using VikingWeapons.Profiles;
+using VikingWeapons.Legacy.Profiles;
 
-namespace VikingWeapons
+namespace VikingWeapons.Legacy
 {
     [BepInPlugin(ModGUID, ModName, ModVersion)]
     [BepInDependency("com.vallerex.vikinglib")]

@@ -1,7 +1,7 @@
 using BepInEx.Configuration;
-using VikingWeapons.Profiles;
+using VikingWeapons.Legacy.Profiles;
 
-namespace VikingWeapons.Configuration
+namespace VikingWeapons.Legacy.Configuration
 {
     public static class ModConfig
     {

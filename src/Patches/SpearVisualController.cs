@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace VikingWeapons.Patches
+namespace VikingWeapons.Legacy.Patches
 {
     /// <summary>
     /// Holds the native and turned local pose of a right-hand item so it can switch between them

@@ -2,9 +2,9 @@ using HarmonyLib;
 using UnityEngine;
 using static Skills;
 using VikingLib.Combat.Attacks;
-using VikingWeapons.Configuration;
+using VikingWeapons.Legacy.Configuration;
 
-namespace VikingWeapons.Patches
+namespace VikingWeapons.Legacy.Patches
 {
     [HarmonyPatch]
     public static class WeaponAttackSpeedPatch

@@ -1,9 +1,9 @@
 using HarmonyLib;
 using UnityEngine;
 using static Skills;
-using VikingWeapons.Configuration;
+using VikingWeapons.Legacy.Configuration;
 
-namespace VikingWeapons.Patches
+namespace VikingWeapons.Legacy.Patches
 {
     [HarmonyPatch]
     public static class WeaponPrefabPatch

@@ -1,8 +1,8 @@
-using VikingWeapons.Configuration;
+using VikingWeapons.Legacy.Configuration;
 using VikingLib.Combat;
 using VikingLib.Combat.Attacks;
 
-namespace VikingWeapons.Profiles
+namespace VikingWeapons.Legacy.Profiles
 {
     /// <summary>
     /// Registers per-step attack modifiers by weapon category; each step takes a damage multiplier
