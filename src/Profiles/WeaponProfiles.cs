@@ -80,11 +80,11 @@ namespace VikingWeapons.Profiles
             {
                 // Atgeir primaries are fixed: 1.0, 1.0, and a 2.0 finisher, all with 0.375 cleave.
                 // Only the secondary step is configurable.
-                var spearProfile = new WeaponAttackProfile();
+                var polearmProfile = new WeaponAttackProfile();
 
-                spearProfile.AddStep("primary_1", 1.0f, 0.375f);
-                spearProfile.AddStep("primary_2", 1.0f, 0.375f);
-                spearProfile.AddStep("primary_3", 2.0f, 0.375f);
+                polearmProfile.AddStep("primary_1", 1.0f, 0.375f);
+                polearmProfile.AddStep("primary_2", 1.0f, 0.375f);
+                polearmProfile.AddStep("primary_3", 2.0f, 0.375f);
 
                 float polearmSecondaryCleave = ModConfig.PolearmSecondaryCleave.Value;
                 var polearmSecMods = new AttackStepModifiers(ModConfig.PolearmSecondaryDamageMultiplier.Value, polearmSecondaryCleave);
@@ -92,11 +92,11 @@ namespace VikingWeapons.Profiles
                 {
                     polearmSecMods.OverrideDamageType = DamageType.Slash;
                 }
-                spearProfile.Steps["secondary"] = polearmSecMods;
+                polearmProfile.Steps["secondary"] = polearmSecMods;
 
                 // This is registered as the atgeir category. It is a separate object from the
-                // Spears profile below, despite the shared variable name.
-                WeaponAttackRegistry.Register("category_atgeir", spearProfile);
+                // Spears profile below.
+                WeaponAttackRegistry.Register("category_atgeir", polearmProfile);
             }
 
             // 4. Spears Profile
