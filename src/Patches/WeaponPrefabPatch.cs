@@ -81,22 +81,22 @@ public static class WeaponPrefabPatch
                 // A sledge with no secondary gets a new Attack. An existing one is overwritten
                 // field by field, so fields not set below keep their values.
                 shared.m_secondaryAttack ??= new Attack();
-                var sa = shared.m_secondaryAttack;
-                sa.m_attackAnimation = "battleaxe_secondary";
-                sa.m_attackType = Attack.AttackType.Horizontal;
-                sa.m_hitTerrain = true;
-                sa.m_attackStamina = 12f;
-                sa.m_speedFactor = 0.2f;
-                sa.m_speedFactorRotation = 0.2f;
-                sa.m_damageMultiplier = ModConfig.SledgeSecondaryDamageRatio.Value;
-                sa.m_forceMultiplier = 2f;
-                sa.m_staggerMultiplier = 3f;
-                sa.m_attackRange = 2.5f;
-                sa.m_attackHeight = 1f;
-                sa.m_attackAngle = 30f;
-                sa.m_attackRayWidth = 0.5f;
-                sa.m_lowerDamagePerHit = true;
-                sa.m_multiHit = true;
+                var secondaryAttack = shared.m_secondaryAttack;
+                secondaryAttack.m_attackAnimation = "battleaxe_secondary";
+                secondaryAttack.m_attackType = Attack.AttackType.Horizontal;
+                secondaryAttack.m_hitTerrain = true;
+                secondaryAttack.m_attackStamina = 12f;
+                secondaryAttack.m_speedFactor = 0.2f;
+                secondaryAttack.m_speedFactorRotation = 0.2f;
+                secondaryAttack.m_damageMultiplier = ModConfig.SledgeSecondaryDamageRatio.Value;
+                secondaryAttack.m_forceMultiplier = 2f;
+                secondaryAttack.m_staggerMultiplier = 3f;
+                secondaryAttack.m_attackRange = 2.5f;
+                secondaryAttack.m_attackHeight = 1f;
+                secondaryAttack.m_attackAngle = 30f;
+                secondaryAttack.m_attackRayWidth = 0.5f;
+                secondaryAttack.m_lowerDamagePerHit = true;
+                secondaryAttack.m_multiHit = true;
             }
 
             // Tower shields: only shields whose timed block bonus is at most 1.0
