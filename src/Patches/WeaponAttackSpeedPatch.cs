@@ -139,12 +139,11 @@ public static class WeaponAttackSpeedPatch
         if (zanim == null || Mathf.Approximately(factor, 1.0f))
             return;
 
-        var animator = AnimatorRef.Invoke(zanim);
+        var animator = AnimatorRef(zanim);
         if (animator == null)
             return;
 
-        float baseSpeed = animator.speed;
-        zanim.SetSpeed(baseSpeed * factor);
+        zanim.SetSpeed(animator.speed * factor);
     }
 
     /// <summary>
@@ -159,7 +158,7 @@ public static class WeaponAttackSpeedPatch
             return;
 
         // Returns when the event has no character or the character is not a Humanoid.
-        if (CharacterAnimRef.Invoke(__instance) is not Humanoid character)
+        if (CharacterAnimRef(__instance) is not Humanoid character)
             return;
 
         var weapon = character.GetCurrentWeapon();
