@@ -421,9 +421,9 @@ namespace VikingWeapons.Configuration
         }
 
         // ── Legacy Migration & Cleanup ───────────────────────────────────────
-        private static readonly System.Reflection.PropertyInfo s_orphanedEntriesProp = typeof(ConfigFile).GetProperty(
+        private static readonly PropertyInfo s_orphanedEntriesProp = typeof(ConfigFile).GetProperty(
             "OrphanedEntries",
-            System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+            BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
 
         /// <summary>
         /// Returns null when the reflected property is missing or is not this dictionary type.
@@ -466,7 +466,7 @@ namespace VikingWeapons.Configuration
                 {
                     // The string is in the file's TOML text form. Conversion can throw for
                     // unsupported types or bad text, and that case is swallowed below.
-                    var convertedObj = BepInEx.Configuration.TomlTypeConverter.ConvertToValue(strVal, typeof(T));
+                    var convertedObj = TomlTypeConverter.ConvertToValue(strVal, typeof(T));
                     // The pattern match also guards against a converter result of an unexpected
                     // type, leaving value unchanged.
                     if (convertedObj is T convertedVal)
