@@ -37,14 +37,14 @@ namespace VikingWeapons
             // Register weapon attack profiles with VikingLib registry
             WeaponProfiles.RegisterAll();
 
-            VikingWeapons.Combat.WeaponCombatHandlers.Init();
+            WeaponCombatHandlers.Init();
 
             Log.LogInfo($"{ModName} v{ModVersion} initialized successfully.");
         }
 
         private void OnDestroy()
         {
-            // UnpatchSelf removes only the patches made under ModGUID.
+            // UnpatchAll(ModGUID) removes only the patches made under ModGUID.
             _harmony?.UnpatchAll(ModGUID);
         }
     }
