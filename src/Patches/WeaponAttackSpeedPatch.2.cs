@@ -17,7 +17,7 @@ namespace VikingWeapons.Legacy.Patches
 
         [HarmonyPatch(typeof(Attack), nameof(Attack.Start))]
         [HarmonyPostfix]
-        [HarmonyPriority(200)]
+        [HarmonyPriority(Priority.Low)]
         public static void PostfixAttackStart(Attack __instance, bool __result, Humanoid character, ZSyncAnimation zanim)
         {
             if (!ModConfig.ModEnabled.Value || !__result || character == null || zanim == null)
