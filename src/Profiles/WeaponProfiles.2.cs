@@ -30,17 +30,17 @@ namespace VikingWeapons.Legacy.Profiles
                 swordProfile.AddStep("primary_3", ModConfig.SwordFinisherMultiplier.Value, cleave);
 
                 float secCleave = ModConfig.SwordSecondaryCleave.Value;
-                var seconMod = new AttackStepModifiers(
+                var secondaryMods = new AttackStepModifiers(
                     ModConfig.SwordSecondaryDamageMultiplier.Value,
                     secCleave
                 );
                 if (ModConfig.SwordSecondaryPierce.Value)
                 {
-                    seconMod.OverrideDamageType = DamageType.Pierce;
+                    secondaryMods.OverrideDamageType = DamageType.Pierce;
                 }
                 // The secondary step is stored by key, so a prior entry under that key is
                 // replaced.
-                swordProfile.Steps["secondary"] = seconMod;
+                swordProfile.Steps["secondary"] = secondaryMods;
 
                 WeaponAttackRegistry.Register("category_sword", swordProfile);
             }
@@ -56,15 +56,15 @@ namespace VikingWeapons.Legacy.Profiles
                 axeProfile.AddStep("primary_3", ModConfig.BattleaxeFinisherMultiplier.Value, cleave);
 
                 // Axe secondary cleave is fixed at 0.375, unlike the configurable sword cleave.
-                var seconMod = new AttackStepModifiers(
+                var secondaryMods = new AttackStepModifiers(
                     ModConfig.BattleaxeSecondaryDamageMultiplier.Value,
                     0.375f
                 );
                 if (ModConfig.BattleaxeSecondaryDamageTypeBlunt.Value)
                 {
-                    seconMod.OverrideDamageType = DamageType.Blunt;
+                    secondaryMods.OverrideDamageType = DamageType.Blunt;
                 }
-                axeProfile.Steps["secondary"] = seconMod;
+                axeProfile.Steps["secondary"] = secondaryMods;
 
                 WeaponAttackRegistry.Register("category_battleaxe", axeProfile);
             }
@@ -82,15 +82,15 @@ namespace VikingWeapons.Legacy.Profiles
                 float cleave = ModConfig.PolearmSecondaryCleave.Value;
                 // A multiplier of 1.0 leaves secondary damage unchanged; the slam's effect comes
                 // from the stagger value set on the prefab.
-                var seconMod = new AttackStepModifiers(
+                var secondaryMods = new AttackStepModifiers(
                     1.0f, // multiplier is driven by base config (Polearm Secondary Stagger Multiplier)
                     cleave
                 );
                 if (ModConfig.PolearmSecondarySlashDamage.Value)
                 {
-                    seconMod.OverrideDamageType = DamageType.Slash;
+                    secondaryMods.OverrideDamageType = DamageType.Slash;
                 }
-                polearmProfile.Steps["secondary"] = seconMod;
+                polearmProfile.Steps["secondary"] = secondaryMods;
 
                 WeaponAttackRegistry.Register("category_atgeir", polearmProfile);
             }
@@ -106,7 +106,7 @@ namespace VikingWeapons.Legacy.Profiles
 
                 // Secondary deals 1.5 times damage with zero cleave, so it strikes a single
                 // target.
-                var seconMod = new AttackStepModifiers(
+                var secondaryMods = new AttackStepModifiers(
                     1.5f,
                     0.0f
                 );
@@ -115,12 +115,12 @@ namespace VikingWeapons.Legacy.Profiles
                 {
                     // Duration and potency are set only alongside the status effect; when
                     // hamstring is off they keep their defaults.
-                    seconMod.OnHitStatusEffect = "SE_Cripple";
-                    seconMod.StatusEffectDuration = ModConfig.SpearSecondaryHamstringDuration.Value;
-                    seconMod.StatusEffectValue = ModConfig.SpearSecondaryHamstringPotency.Value;
+                    secondaryMods.OnHitStatusEffect = "SE_Cripple";
+                    secondaryMods.StatusEffectDuration = ModConfig.SpearSecondaryHamstringDuration.Value;
+                    secondaryMods.StatusEffectValue = ModConfig.SpearSecondaryHamstringPotency.Value;
                 }
 
-                spearProfile.Steps["secondary"] = seconMod;
+                spearProfile.Steps["secondary"] = secondaryMods;
 
                 WeaponAttackRegistry.Register("category_spear", spearProfile);
             }
